@@ -45,7 +45,7 @@ public sealed class CameraPanel : Panel
     private readonly ValueBox _number = new();
     private readonly FieldBox _name = new();
     private readonly FieldBox _ip = new();
-    private readonly Button _connect = Theme.MakeButton("Connect", emphasize: true);
+    private readonly Button _connect = Theme.MakeButton("Connect", primary: true);
     private readonly Button _refresh = Theme.MakeButton("Refresh");
     private readonly StatusLight _status = new();
     private readonly Label _inputStatus = Caption("");
@@ -113,7 +113,7 @@ public sealed class CameraPanel : Panel
         Height = 16,
     };
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
 
     // ---------------------------------------------------------------- construction
 

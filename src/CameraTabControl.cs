@@ -24,7 +24,7 @@ public sealed class CameraTabControl : TabControl
         ItemSize   = new Size(160, 50);
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
 
     protected override void OnHandleCreated(EventArgs e)
     {

@@ -97,7 +97,7 @@ public sealed class BalanceRow : Control
         SetActive(false);
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
 
     /// <summary>Fires on user changes, never from SetDerived.</summary>
     public event Action<int>? UserChanged;

@@ -100,7 +100,7 @@ public sealed class DropDown : Control
 
     public event EventHandler? ValueChanged;
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
 
     private string DisplayText
     {

@@ -60,7 +60,7 @@ public sealed class EnumRow : Control, IParameterControl
     protected override void OnLayout(LayoutEventArgs e)
     {
         base.OnLayout(e);
-        float dpi = DeviceDpi / 96f;
+        float dpi = this.DeviceDpi / 96f;
         // The label is its measured text plus 6 px, capped at 110 px, both scaled by DPI. At 144
         // DPI the cap is 165 px.
         int labelW = Math.Min((int)(110 * dpi), TextRenderer.MeasureText(_name.Text, _name.Font).Width + (int)(6 * dpi));

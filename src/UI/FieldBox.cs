@@ -68,7 +68,7 @@ public class FieldBox : Control
         }
     }
 
-    protected float Dpi => DeviceDpi / 96f;
+    protected float Dpi => this.DeviceDpi / 96f;
 
     protected override void OnLayout(LayoutEventArgs e)
     {

@@ -39,7 +39,7 @@ public sealed class PageStrip : Control
         Cursor = Cursors.Hand;
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
     private int SegmentPad => (int)(16 * Dpi);
 
     private int SegmentWidth(int i) => TextRenderer.MeasureText(_pages[i], Font).Width + SegmentPad * 2;

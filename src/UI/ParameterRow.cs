@@ -88,7 +88,7 @@ public sealed class ParameterRow : Control, IParameterControl
         SetActive(false);
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
 
     private void ResetToDefault()
     {

@@ -66,7 +66,7 @@ public sealed class Slider : Control
     private Color _accent = Theme.Accent;
     public Color AccentColor { get => _accent; set { _accent = value; Invalidate(); } }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
     private float ThumbRadius => 7f * Dpi;
     /// <summary>
     /// The track is inset by the thumb radius plus 2 px so the thumb stays fully inside at both

@@ -39,7 +39,7 @@ public sealed class ToggleSwitch : Control
         }
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
     private int PillWidth => (int)(34 * Dpi);
     private int PillHeight => (int)(18 * Dpi);
 

@@ -29,7 +29,7 @@ public sealed class Card : Panel
 
     public int Gap { get; set; } = 3;
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
     private int HeaderHeight => string.IsNullOrEmpty(_title) ? 0 : (int)(32 * Dpi);
 
     private bool _layingOut;
@@ -199,7 +199,7 @@ public sealed class StatusLight : Control
         }
     }
 
-    private float Dpi => DeviceDpi / 96f;
+    private float Dpi => this.DeviceDpi / 96f;
     private int DotSize => (int)(10 * Dpi);
 
     protected override void OnTextChanged(EventArgs e)
