@@ -34,6 +34,12 @@ public sealed class Agent : IDisposable
         get { lock (_values) return _values[oid]; }
     }
 
+    /// <summary>Drops an OID, so that a request naming it is rejected.</summary>
+    public void Remove(string oid)
+    {
+        lock (_values) _values.Remove(oid);
+    }
+
     private void Serve()
     {
         var buffer = new byte[65535];
