@@ -25,21 +25,22 @@ public static class Messenger
     {
         var id = Interlocked.Increment(ref _requestId);
         var request = new Message(version, community.ToString(), type, id, 0, 0, variables);
-        using var socket = new Socket(endpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-        socket.SendTo(request.Encode(), endpoint);
+        using var client = new UdpClient(endpoint.AddressFamily);
+        var datagram = request.Encode();
+        client.Send(datagram, datagram.Length, endpoint);
 
-        var buffer = new byte[65535];
         var deadline = Environment.TickCount + timeout;
         while (true)
         {
-            // A reply to another request, or a datagram that does not parse, is passed over.
-            var left = deadline - Environment.TickCount;
-            if (left <= 0 || !socket.Poll(left * 1000, SelectMode.SelectRead))
+            // A managed wait keeps the deadline; Mono restarts a socket poll that a signal
+            // interrupts, so Socket.Poll can overrun it. A reply to another request, or a datagram
+            // that does not parse, is passed over.
+            var receive = client.ReceiveAsync();
+            if (Task.WaitAny([receive], Math.Max(0, deadline - Environment.TickCount)) < 0)
                 throw new TimeoutException($"No response from {endpoint} within {timeout} ms");
-            EndPoint from = new IPEndPoint(IPAddress.Any, 0);
-            var length = socket.ReceiveFrom(buffer, ref from);
+            datagram = receive.GetAwaiter().GetResult().Buffer;
             Message response;
-            try { response = Message.Decode(buffer, length); }
+            try { response = Message.Decode(datagram, datagram.Length); }
             catch (FormatException) { continue; }
             if (response.Type != Message.Response || response.RequestId != id) continue;
             if (response.ErrorStatus != 0)
