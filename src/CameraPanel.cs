@@ -514,9 +514,9 @@ public sealed class CameraPanel : Panel
         }
         finally
         {
-            // This covers the paths that returned early on cancellation without setting a final
-            // state.
-            if (_device == null && State == ConnectionState.Connecting)
+            // This covers any path that left no final state. A cancelled attempt leaves the state
+            // alone: Disconnect has set it, and a newer attempt may own it by now.
+            if (_device == null && State == ConnectionState.Connecting && !token.IsCancellationRequested)
                 SetState(ConnectionState.Disconnected, "Not connected");
             UpdateButtons();
         }
@@ -530,8 +530,10 @@ public sealed class CameraPanel : Panel
         _cts = null;
         _poll.Stop();
         _device = null;
-        // Queued edits are discarded, not sent, on disconnect.
+        // Queued edits are discarded, not sent, on disconnect. A flush loop still awaiting the old
+        // device no longer holds off the next device's edits.
         _pending.Clear();
+        _flushing = false;
         _dirty.Clear();
         _statusValues.Clear();
         UpdateInputStatus();
@@ -596,8 +598,9 @@ public sealed class CameraPanel : Panel
         foreach (var dependent in p.Dependents)
             _dirty.Add(X50Device.ValueOid(dependent));
 
-        // Only one flush loop runs at a time. A call that arrives mid-flush leaves its value in
-        // _pending and returns, so edits made while dragging collapse to the latest value per OID.
+        // Only one flush loop runs at a time for a device. A call that arrives mid-flush leaves its
+        // value in _pending and returns, so edits made while dragging collapse to the latest value
+        // per OID.
         if (_flushing) return;
         _flushing = true;
         var token = _cts?.Token ?? CancellationToken.None;
@@ -635,11 +638,16 @@ public sealed class CameraPanel : Panel
         catch (Exception)
         {
             if (ReferenceEquals(_device, device))
+            {
+                // Edits still queued are dropped, so the poll resumes and shows what the unit holds.
+                _pending.Clear();
                 SetState(ConnectionState.Error, "Write failed · " + Ip);
+            }
         }
         finally
         {
-            _flushing = false;
+            // After a disconnect the flag is no longer this loop's to clear.
+            if (ReferenceEquals(_device, device)) _flushing = false;
         }
     }
 

@@ -401,7 +401,7 @@ public sealed class X50Device
                 // input are harmless.
                 Collect(Get(chunk), result);
             }
-            catch (Exception ex) when (chunk.Length > 1 && !IsNetworkFailure(ex))
+            catch (Exception ex) when (!IsNetworkFailure(ex))
             {
                 // one OID the device rejects (NoSuchName) rejects the whole chunk -
                 // read that chunk's OIDs one at a time instead

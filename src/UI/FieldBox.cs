@@ -109,15 +109,15 @@ public sealed class ValueBox : FieldBox
     {
         get => _min;
         // Changing a bound re-clamps the current value through the setter, which may raise
-        // ValueChanged. Setting Minimum above Maximum first makes Math.Clamp throw, so with a
-        // raised range set Maximum before Minimum.
-        set { _min = value; Value = _value; }
+        // ValueChanged. A Minimum above Maximum pulls Maximum up with it, and a Maximum below
+        // Minimum pulls Minimum down, as the slider does.
+        set { _min = value; if (_max < _min) _max = _min; Value = _value; }
     }
 
     public decimal Maximum
     {
         get => _max;
-        set { _max = value; Value = _value; }
+        set { _max = value; if (_min > _max) _min = _max; Value = _value; }
     }
 
     public decimal Step { get; set; } = 1;

@@ -51,11 +51,14 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
     {
         SetOnUnit(X50Device.RangeOid(5, high: true), 500);
         SetOnUnit(X50Device.ValueOid(5), 123);
+        SetOnUnit(X50Device.RangeOid(520, high: false), 150);
+        SetOnUnit(X50Device.RangeOid(520, high: true), 250);
         using var form = Open();
         var panel = Connect(form);
 
         var row = Ui.Row<ParameterRow>(panel, 5);
         Assert.Equal((123, 500), (row.Value, row.Maximum));
+        Assert.Equal(250, Ui.Row<ParameterRow>(panel, 520).Maximum);
         Assert.True(Ui.All<Slider>(row).Single().Enabled);
 
         ConnectButton(panel).PerformClick();
@@ -74,11 +77,13 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
         Ui.All<FieldBox>(panel).Last(f => f is not ValueBox).Text = Silent;
         ConnectButton(panel).PerformClick();
         Assert.Equal(ConnectionState.Connecting, panel.State);
+        Thread.Sleep(1000);
         ConnectButton(panel).PerformClick();
         Assert.Equal((ConnectionState.Disconnected, "Not connected"), (panel.State, Ui.Status(panel)));
 
+        // The cancelled attempt ends a second before this one, and leaves its state alone.
         ConnectButton(panel).PerformClick();
-        Ui.Pump(() => panel.State == ConnectionState.Error);
+        Ui.Pump(() => panel.State != ConnectionState.Connecting);
         Assert.Equal("No response from " + Silent, Ui.Status(panel));
     }
 
@@ -142,8 +147,19 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
 
         unit.Dispose();
         Ui.Pump(() => Ui.Status(panel) == $"No response from {address} · retrying");
-        using var back = new Agent(IPAddress.Parse(address));
+        var back = new Agent(IPAddress.Parse(address));
         Ui.Pump(() => panel.State == ConnectionState.Connected);
+
+        // An edit made after a reconnect goes out while a write to the lost unit is still waiting.
+        back.Dispose();
+        var slider = Ui.All<Slider>(Ui.Row<ParameterRow>(panel, 28)).Single();
+        slider.Value = 5;
+        ConnectButton(panel).PerformClick();
+        using var again = new Agent(IPAddress.Parse(address));
+        ConnectButton(panel).PerformClick();
+        Ui.Pump(() => panel.State == ConnectionState.Connected);
+        slider.Value = 7;
+        Ui.Pump(() => OnUnit(again, 28) == 7);
     }
 
     [Fact]
@@ -165,6 +181,7 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
 
         var values = device.ReadAsync(oids, default).Result;
         Assert.Equal([oids[0], oids[2]], values.Keys.OrderBy(k => k));
+        Assert.Equal(12, device.ReadAsync([.. X50Device.AllOids.Take(12), oids[1]], default).Result.Count);
         Assert.ThrowsAny<Exception>(() => device.ReadAsync([oids[1]], default).GetAwaiter().GetResult());
     }
 
@@ -189,7 +206,10 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
 
         unit.Remove(X50Device.ValueOid(28));
         Ui.All<Slider>(Ui.Row<ParameterRow>(panel, 28)).Single().Value = 5;
+        Ui.All<Slider>(Ui.Row<ParameterRow>(panel, 29)).Single().Value = 5;
         Ui.Pump(() => panel.State == ConnectionState.Error);
         Assert.Equal("Write failed · " + address, Ui.Status(panel));
+        // The edit queued behind the rejected one does not stop the poll.
+        Ui.Pump(() => panel.State == ConnectionState.Connected);
     }
 }
