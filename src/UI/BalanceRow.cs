@@ -158,4 +158,10 @@ public sealed class BalanceRow : Control
     }
 
     protected override void OnPaint(PaintEventArgs e) => e.Graphics.Clear(BackColor);
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) _tip.Dispose();
+        base.Dispose(disposing);
+    }
 }

@@ -10,6 +10,7 @@ public sealed class EnumRow : Control, IParameterControl
 {
     private readonly Label _name = new();
     private readonly DropDown _drop = new();
+    private readonly ToolTip _tip = new();
     private bool _suppress;
 
     /// <summary>A value picked by the operator (never a value reflected from the device).</summary>
@@ -35,7 +36,7 @@ public sealed class EnumRow : Control, IParameterControl
         // operator changes. A null dropdown value raises nothing.
         _drop.ValueChanged += (_, _) => { if (!_suppress && _drop.Value is int v) UserChanged?.Invoke(Parameter, v); };
         if (!string.IsNullOrEmpty(p.Description))
-            new ToolTip().SetToolTip(_drop, p.Description);
+            _tip.SetToolTip(_drop, p.Description);
 
         Controls.Add(_name);
         Controls.Add(_drop);
@@ -73,4 +74,10 @@ public sealed class EnumRow : Control, IParameterControl
     }
 
     protected override void OnPaint(PaintEventArgs e) => e.Graphics.Clear(BackColor);
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) _tip.Dispose();
+        base.Dispose(disposing);
+    }
 }

@@ -163,6 +163,12 @@ public sealed class ParameterRow : Control, IParameterControl
 
     protected override void OnPaint(PaintEventArgs e) => e.Graphics.Clear(BackColor);
 
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) _tip.Dispose();
+        base.Dispose(disposing);
+    }
+
     private readonly Label _name = new();
     private readonly Label _unit = new();
     private readonly Slider _slider = new();
@@ -190,7 +196,7 @@ public sealed class ToggleRow : Control, IParameterControl
         _toggle.Text = "";
         _toggle.CheckedChanged += (_, _) => { if (!_suppress) UserChanged?.Invoke(Parameter, _toggle.Checked ? 1 : 0); };
         if (!string.IsNullOrEmpty(p.Description))
-            new ToolTip().SetToolTip(_toggle, p.Description);
+            _tip.SetToolTip(_toggle, p.Description);
         Controls.Add(_name);
         Controls.Add(_toggle);
         SetActive(false);
@@ -223,7 +229,14 @@ public sealed class ToggleRow : Control, IParameterControl
 
     protected override void OnPaint(PaintEventArgs e) => e.Graphics.Clear(BackColor);
 
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) _tip.Dispose();
+        base.Dispose(disposing);
+    }
+
     private readonly Label _name = new();
     private readonly ToggleSwitch _toggle = new();
+    private readonly ToolTip _tip = new();
     private bool _suppress;
 }
