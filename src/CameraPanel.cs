@@ -63,8 +63,8 @@ public sealed class CameraPanel : Panel
     private readonly System.Windows.Forms.Timer _poll = new() { Interval = 2000 };
 
     // Gain controls, for the derived white-balance/tint rows
-    private const int RGainEntry = 0x30, GGainEntry = 0x2E, BGainEntry = 0x2F;
-    private const int GainLockEntry = 0x2D;
+    private const int RGainEntry = 48, GGainEntry = 46, BGainEntry = 47;
+    private const int GainLockEntry = 45;
 
     private X50Device? _device;
     private CancellationTokenSource? _cts;
@@ -277,7 +277,7 @@ public sealed class CameraPanel : Panel
         {
             // Header toggles are drawn on their group's section header by MakeHeaderToggle, so
             // they get no row here.
-            if (p.HeaderToggle)   // shown on its group's header row, not as a row of its own
+            if (p.HeaderToggle)
                 continue;
 
             if (!string.IsNullOrEmpty(p.Group) && p.Group != group)
@@ -302,7 +302,7 @@ public sealed class CameraPanel : Panel
             };
             var control = (IParameterControl)row;
             control.UserChanged += QueueWrite;
-            if (p.Entry is GGainEntry or 0x2F or 0x30)
+            if (p.Entry is RGainEntry or GGainEntry or BGainEntry)
                 control.UserChanged += (_, _) => UpdateBalanceRows();
             _controls[p.Oid] = control;
             card.Controls.Add(row);
@@ -750,8 +750,7 @@ public sealed class CameraPanel : Panel
             _toggle = toggle;
             toggle.CheckedChanged += (_, _) =>
             {
-                // Anything other than false writes 1.
-                if (!_suppress) UserChanged?.Invoke(p, toggle.Checked != false ? 1 : 0);
+                if (!_suppress) UserChanged?.Invoke(p, toggle.Checked ? 1 : 0);
             };
         }
 
