@@ -43,10 +43,7 @@ public sealed class DropDown : Control
             foreach (var o in _options)
             {
                 var item = new ToolStripMenuItem(o.Label) { Tag = o.Value, ForeColor = Theme.Text, BackColor = Theme.Card };
-                // A per-iteration copy for the click handler, so each item sets its own option's
-                // value.
-                var opt = o;
-                item.Click += (_, _) => Value = opt.Value;
+                item.Click += (_, _) => Value = o.Value;
                 // Duplicate option values overwrite here: only the last item with a given value
                 // gets its check mark updated in Open.
                 _items[o.Value] = item;
