@@ -4,7 +4,7 @@ using System.Globalization;
 namespace X50Remote;
 
 /// <summary>
-/// A parameter of the headset. Encapsulates the bookkeeping behind a single SNMP entry
+/// A parameter of the device. Encapsulates the bookkeeping behind a single SNMP entry
 /// (current value and range OIDs), the scaling between the raw wire value
 /// and the value shown in the UI, and display metadata (page, card, group, description).
 /// </summary>

@@ -43,7 +43,7 @@ public sealed class EnumRow : Control, IParameterControl
         SetActive(false);
     }
 
-    /// <summary>Reflect a value read back from the radio without raising UserChanged.</summary>
+    /// <summary>Reflect a value read back from the device without raising UserChanged.</summary>
     public void SetFromDevice(int raw)
     {
         // The flag must be set before the assignment so the ValueChanged handler sees it, and

@@ -2,12 +2,12 @@ using System;
 
 namespace X50Remote.UI;
 
-/// <summary>A control bound to one radio parameter.</summary>
+/// <summary>A control bound to one device parameter.</summary>
 public interface IParameterControl
 {
     X50Parameter Parameter { get; }
 
-    /// <summary>Reflect a value read back from the radio without raising UserChanged.</summary>
+    /// <summary>Reflect a value read back from the device without raising UserChanged.</summary>
     void SetFromDevice(int raw);
 
     /// <summary>

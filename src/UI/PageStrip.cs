@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace X50Remote.UI;
 
-/// <summary>The pages as a segmented strip at the top of the window; clicking a segment
+/// <summary>The pages as a segmented strip along the bottom of the panel; clicking a segment
 /// selects that page.</summary>
 public sealed class PageStrip : Control
 {

@@ -3,7 +3,7 @@ using System.Drawing.Drawing2D;
 
 namespace X50Remote.UI;
 
-// Modern row base: label | slider | numeric box | unit | reset.
+// Slider row over a numeric parameter: label | slider | numeric box | unit | reset.
 public sealed class ParameterRow : Control, IParameterControl
 {
     public X50Parameter Parameter { get; }
