@@ -134,8 +134,8 @@ public sealed class X50Device
         new() { Entry = 27, Name = "On loss of input", Page = PageOutput, Card = "Frame sync", Group = "Loss of video", Kind = ParameterKind.Enum, Options = X50Enums.LossOfVideoMode, Description = "Sets the output behavior during loss of input video" },
         new() { Entry = 457, Name = "Input source", Page = PageOutput, Card = "Input and output", Group = "Input", Kind = ParameterKind.Enum, Options = X50Enums.InputSelect, Description = "Selects the input video source" },
         new() { Entry = 39, Name = "Input standard", Page = PageOutput, Card = "Input and output", Group = "Input", Kind = ParameterKind.Enum, Options = X50Enums.InputStandard, Description = "Selects the input video standard" },
-        new() { Entry = 458, Name = "SDI 1 format", Page = PageOutput, Card = "Input and output", Group = PageOutput, Kind = ParameterKind.Enum, Options = X50Enums.OutputFormat, Description = "Selects the output video format for SDI 1" },
-        new() { Entry = 461, Name = "Frame rate", Page = PageOutput, Card = "Input and output", Group = PageOutput, Kind = ParameterKind.Enum, Options = X50Enums.OutputFrameRate, Description = "Selects the output frame rate" },
+        new() { Entry = 458, Name = "SDI 1 format", Page = PageOutput, Card = "Input and output", Group = "Output", Kind = ParameterKind.Enum, Options = X50Enums.OutputFormat, Description = "Selects the output video format for SDI 1" },
+        new() { Entry = 461, Name = "Frame rate", Page = PageOutput, Card = "Input and output", Group = "Output", Kind = ParameterKind.Enum, Options = X50Enums.OutputFrameRate, Description = "Selects the output frame rate" },
         new() { Entry = 31, Name = "Enable", Page = PageOutput, Card = "Input and output", Group = "Test signal (SDI 1)", Kind = ParameterKind.Toggle, HeaderToggle = true, Max = 1, Description = "Activates the SDI 1 test signal generator" },
         new() { Entry = 32, Name = "Pattern", Page = PageOutput, Card = "Input and output", Group = "Test signal (SDI 1)", Kind = ParameterKind.Enum, Options = X50Enums.TestPattern, Description = "Selects the SDI 1 test pattern" },
 
