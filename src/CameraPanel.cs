@@ -369,8 +369,7 @@ public sealed class CameraPanel : Panel
         if (r is null || g is null || b is null) return;
 
         // For example, R=100, B=60 and target 10 give G=90, clamped to G's own range.
-        var shift = (r.Value + b.Value) / 2 + target;
-        SetGain(g, Math.Clamp(shift, g.Minimum, g.Maximum));
+        SetGain(g, Math.Clamp((r.Value + b.Value) / 2 + target, g.Minimum, g.Maximum));
         UpdateBalanceRows();
     }
 

@@ -45,8 +45,7 @@ public sealed class BalanceRow : Control
 
         // The number of decimals follows the scale, so 0.1 gives 1, 0.01 gives 2, and any scale of
         // 1 or more gives 0.
-        int dp = scale >= 1 ? 0 : (int)Math.Round(-Math.Log10(scale));
-        _box.Decimals = dp;
+        _box.Decimals = scale >= 1 ? 0 : (int)Math.Round(-Math.Log10(scale));
         // The box range mirrors the slider range in display units, so range 100 with scale 0.1
         // allows -10.0 to 10.0, and step 5 becomes 0.5.
         _box.Minimum = (decimal)(-range * scale);

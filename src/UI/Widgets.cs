@@ -93,7 +93,7 @@ public sealed class Card : Panel
         graphics.SmoothingMode = SmoothingMode.AntiAlias;
         // The half-pixel inset and the one-pixel shrink keep the one-pixel border fully inside the
         // client area.
-        using var path = Theme.RoundedRect(new RectangleF(0.5f, .5f, ClientSize.Width - 1, ClientSize.Height - 1), 8 * Dpi);
+        using var path = Theme.RoundedRect(new RectangleF(0.5f, 0.5f, ClientSize.Width - 1, ClientSize.Height - 1), 8 * Dpi);
         using (var fill = new SolidBrush(Theme.Card))
         {
             graphics.FillPath(fill, path);
@@ -208,7 +208,7 @@ public sealed class StatusLight : Control
         Size size = TextRenderer.MeasureText(Text, Font);
         // The width is recomputed from the text, so the control resizes itself whenever Text
         // changes: dot, gap, text width and 4 pixels of slack.
-        Width = DotSize + ((int)(10 * Dpi)) + size.Width + 4;
+        Width = DotSize + (int)(10 * Dpi) + size.Width + 4;
         Invalidate();
     }
 
@@ -231,7 +231,7 @@ public sealed class StatusLight : Control
             graphics.FillEllipse(brush, 3, cy - dot / 2, dot, dot);
         }
 
-        var textRect = new Rectangle((int)dot + ((int)(10 * Dpi)), 0, Width - (int)dot - ((int)(10 * Dpi)), Height);
+        var textRect = new Rectangle((int)dot + (int)(10 * Dpi), 0, Width - (int)dot - (int)(10 * Dpi), Height);
         TextRenderer.DrawText(graphics, Text, Font, textRect, ForeColor,
             TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
     }
