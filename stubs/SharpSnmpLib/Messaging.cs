@@ -25,22 +25,25 @@ public static class Messenger
     {
         var id = Interlocked.Increment(ref _requestId);
         var request = new Message(version, community.ToString(), type, id, 0, 0, variables);
-        using var client = new UdpClient(endpoint.AddressFamily);
-        var datagram = request.Encode();
-        client.Send(datagram, datagram.Length, endpoint);
+        using var socket = new Socket(endpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+        socket.SendTo(request.Encode(), endpoint);
 
+        var buffer = new byte[65535];
         var deadline = Environment.TickCount + timeout;
         while (true)
         {
-            // A managed wait keeps the deadline; Mono restarts a socket poll that a signal
-            // interrupts, so Socket.Poll can overrun it. A reply to another request, or a datagram
-            // that does not parse, is passed over.
-            var receive = client.ReceiveAsync();
-            if (Task.WaitAny([receive], Math.Max(0, deadline - Environment.TickCount)) < 0)
+            // Short polls on this thread against a managed deadline: Mono restarts a poll that a
+            // signal interrupts, so one long Socket.Poll can overrun the timeout, and a receive task
+            // would wait for a free pool thread while other reads hold them all. A reply to another
+            // request, or a datagram that does not parse, is passed over.
+            var left = deadline - Environment.TickCount;
+            if (left <= 0)
                 throw new TimeoutException($"No response from {endpoint} within {timeout} ms");
-            datagram = receive.GetAwaiter().GetResult().Buffer;
+            if (!socket.Poll(Math.Min(left, 50) * 1000, SelectMode.SelectRead)) continue;
+            EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+            var length = socket.ReceiveFrom(buffer, ref from);
             Message response;
-            try { response = Message.Decode(datagram, datagram.Length); }
+            try { response = Message.Decode(buffer, length); }
             catch (FormatException) { continue; }
             if (response.Type != Message.Response || response.RequestId != id) continue;
             if (response.ErrorStatus != 0)

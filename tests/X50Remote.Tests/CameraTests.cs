@@ -168,7 +168,7 @@ public sealed class CameraTests(AgentFixture fixture) : StateTest
         using var form = Ui.Open(new AppState
         {
             ConnectOnStart = true,
-            Cameras = [new() { Ip = AgentFixture.Address }, new() { Number = 2, Ip = AgentFixture.Address }],
+            Cameras = [.. Enumerable.Range(1, 8).Select(n => new CameraConfig { Number = n, Ip = AgentFixture.Address })],
         });
         Ui.Pump(() => Ui.Panels(form).All(p => p.State == ConnectionState.Connected));
     }
