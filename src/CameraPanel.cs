@@ -61,6 +61,7 @@ public sealed class CameraPanel : Panel
     private readonly Dictionary<string, IParameterControl> _controls = new();
     private readonly Dictionary<string, int> _statusValues = new();
     private readonly System.Windows.Forms.Timer _poll = new() { Interval = 2000 };
+    private readonly ToolTip _tip = new();
 
     // Gain controls, for the derived white-balance/tint rows
     private const int RGainEntry = 48, GGainEntry = 46, BGainEntry = 47;
@@ -414,7 +415,7 @@ public sealed class CameraPanel : Panel
         }
 
         if (!string.IsNullOrEmpty(p.Description))
-            new ToolTip().SetToolTip(toggle, p.Description);
+            _tip.SetToolTip(toggle, p.Description);
         return toggle;
     }
 
@@ -730,6 +731,7 @@ public sealed class CameraPanel : Panel
             // disposed.
             Disconnect();
             _poll.Dispose();
+            _tip.Dispose();
         }
         base.Dispose(disposing);
     }
